@@ -12,7 +12,7 @@ public class ApiDataService
 {
     private readonly HttpClient _httpClient;
     private readonly InternalDatabaseService _databaseIn;
-    private const string API_URL = "https://roads-api.example/api/Service/GetRoads";
+    private const string API_URL = "api/Service/GetRoads";
 
     public ApiDataService(HttpClient httpClient, InternalDatabaseService databaseIn)
     {

@@ -5,7 +5,7 @@ namespace TorlaDor.Services
     public class LocateRoadService
     {
         private readonly HttpClient _httpClient;
-        private const string API_URL = "https://roads-api.example/api/Service/GetNearbyRoads";
+        private const string API_URL = "api/Service/GetNearbyRoads";
         public LocateRoadService(HttpClient httpClient)
         {
             _httpClient = httpClient;

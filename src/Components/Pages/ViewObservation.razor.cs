@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using TorlaDor.Data;
 using TorlaDor.Services;
 using SQLite;
+using File = System.IO.File;
 using Microsoft.Maui.Controls;
 
 namespace TorlaDor.Components.Pages;
