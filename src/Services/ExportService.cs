@@ -20,14 +20,23 @@ public class ExportService
 
     public async Task ExportDatabaseByDbNameAsync(string dbName)
     {
-        var database = await _databaseEx.GetDatabaseAsync();
+        await _databaseEx.GetDatabaseAsync();
         Directory.CreateDirectory(_exportFolder);
         var exportPath = Path.Combine(_exportFolder, $"{dbName}.db3");
 
+        // The copy is made through a connection of its own, so the pages' queries may run
+        // meanwhile; it is written aside and then moved over the old export, so a reader never
+        // finds the file missing or half written.
+        var copyPath = $"{exportPath}.{Guid.NewGuid():N}.tmp";
+        await Task.Run(() =>
+        {
+            using var source = new SQLiteConnection(_databaseEx.DatabasePath, SQLiteOpenFlags.ReadOnly);
+            source.Execute("VACUUM INTO ?", copyPath);
+        });
+        System.IO.File.Move(copyPath, exportPath, overwrite: true);
+
         // The visit has changed since any upload, so its uploaded copy gives way to the new export.
         System.IO.File.Delete(Path.Combine(_exportFolder, $"U_{dbName}.db3"));
-        System.IO.File.Delete(exportPath);
-        await database.ExecuteAsync("VACUUM INTO ?", exportPath);
     }
 
     /// <summary>The export files, newest first.</summary>
@@ -53,7 +62,7 @@ public class ExportService
         if (string.IsNullOrEmpty(filePath) || !System.IO.File.Exists(filePath))
             return new ImportResult { Success = false, Message = "The export file was not found." };
 
-        var source = new SQLiteAsyncConnection(filePath);
+        var source = new SQLiteAsyncConnection(filePath, SQLiteOpenFlags.ReadOnly);
         try
         {
             var details = await source.Table<InitialDetails>().ToListAsync();
@@ -84,7 +93,7 @@ public class ExportService
         var coordinates = new List<(double latitude, double longitude)>();
         foreach (var export in await GetExportedDatabasesAsync())
         {
-            var source = new SQLiteAsyncConnection(export.FilePath);
+            var source = new SQLiteAsyncConnection(export.FilePath, SQLiteOpenFlags.ReadOnly);
             try
             {
                 foreach (var observation in await source.Table<ConstructionObservation>().ToListAsync())

@@ -11,9 +11,11 @@ public class ExportedDbInfo
 
     public double FileSizeKb { get; set; }
 
-    public string StatusLabel => FileName.StartsWith("U_") ? "UPLOADED" : "PENDING";
+    public string StatusLabel => IsUploaded ? "UPLOADED" : "PENDING";
 
-    public string StatusBg => FileName.StartsWith("U_") ? "#e8f5e9" : "#fff3e0";
+    public string StatusBg => IsUploaded ? "#e8f5e9" : "#fff3e0";
 
-    public string StatusColor => FileName.StartsWith("U_") ? "#2e7d32" : "#e65100";
+    public string StatusColor => IsUploaded ? "#2e7d32" : "#e65100";
+
+    private bool IsUploaded => FileName.StartsWith("U_");
 }

@@ -10,14 +10,15 @@ namespace TorlaDor.Services;
 /// </summary>
 public class ExternalDatabaseService
 {
-    private readonly string _databasePath = Path.Combine(FileSystem.AppDataDirectory, "external.db3");
     private SQLiteAsyncConnection? _database;
+
+    internal string DatabasePath { get; } = Path.Combine(FileSystem.AppDataDirectory, "external.db3");
 
     internal async Task<SQLiteAsyncConnection> GetDatabaseAsync()
     {
         if (_database == null)
         {
-            _database = new SQLiteAsyncConnection(_databasePath);
+            _database = new SQLiteAsyncConnection(DatabasePath);
             await _database.CreateTablesAsync<InitialDetails, ConstructionObservation, File>();
         }
         return _database;

@@ -77,12 +77,11 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
     }
 
     /// <summary>Makes the circuit's session current for everything the browser starts.</summary>
-    internal sealed class WebViewSessionHandler(WebViewSession session, IJSRuntime js) : CircuitHandler
+    internal sealed class WebViewSessionHandler(WebViewSession session) : CircuitHandler
     {
         public override Func<CircuitInboundActivityContext, Task> CreateInboundActivityHandler(Func<CircuitInboundActivityContext, Task> next)
             => async context =>
             {
-                session.JS = js;
                 WebViewSession.Current = session;
                 await next(context);
             };
@@ -125,7 +124,7 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
             services.AddRazorComponents();
             services.AddServerSideBlazor(o => o.JSInteropDefaultCallTimeout = DialogWait)
                 .AddHubOptions(o => o.ClientTimeoutInterval = DialogWait);
-            services.AddScoped<WebViewSession>();
+            services.AddScoped(provider => new WebViewSession { JS = provider.GetRequiredService<IJSRuntime>() });
             services.AddScoped<CircuitHandler, WebViewSessionHandler>();
         }
 

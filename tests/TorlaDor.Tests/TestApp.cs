@@ -161,6 +161,17 @@ public sealed class TestApp : BunitContext
     {
         base.Dispose(disposing);
         SQLite.SQLiteAsyncConnection.ResetPool();
-        Directory.Delete(DataDir, recursive: true);
+        for (var tries = 0; ; tries++)
+        {
+            try
+            {
+                Directory.Delete(DataDir, recursive: true);
+                return;
+            }
+            catch (IOException) when (tries < 50)
+            {
+                Thread.Sleep(100); // an export that a page started in the background is still being written
+            }
+        }
     }
 }
