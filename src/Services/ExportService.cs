@@ -20,7 +20,7 @@ public class ExportService
 
     public async Task ExportDatabaseByDbNameAsync(string dbName)
     {
-        await _databaseEx.GetDatabaseAsync();
+        await _databaseEx.GetDatabaseAsync(); // the working database exists, with its tables
         Directory.CreateDirectory(_exportFolder);
         var exportPath = Path.Combine(_exportFolder, $"{dbName}.db3");
 
