@@ -20,7 +20,7 @@ public class HomeTests(RoadsApiServer server)
 
         Assert.Equal(["R02_newer.db3", "U_R01_older.db3"], page.FindAll(".obs-card-title").Select(t => t.TextContent));
         Assert.Equal(["PENDING", "UPLOADED"], page.FindAll(".status-badge").Select(b => b.TextContent));
-        await page.FindAll(".view-btn")[1].ClickAsync(new());
+        await page.ClickAsync(".view-btn", 1);
         Assert.Equal("http://localhost/view_obs?FilePath=" + Uri.EscapeDataString(uploaded), app.Uri);
     }
 
@@ -31,21 +31,21 @@ public class HomeTests(RoadsApiServer server)
         var page = app.Render<Home>();
         Assert.Contains("No observations yet", page.Markup);
 
-        await page.Find(".fab").ClickAsync(new());
+        await page.ClickAsync(".fab");
         Assert.Equal("Login Required!\n\nPlease login first to continue.", app.LastDialog);
-        await page.Find("[aria-label=Settings]").ClickAsync(new());
+        await page.ClickAsync("[aria-label=Settings]");
         Assert.Equal(2, app.Dialogs.Count);
         Assert.Equal("http://localhost/", app.Uri);
 
         await app.Get<Services.UserSessionService>().LoginAsync(TestApp.Email, TestApp.Password);
-        await page.Find(".fab").ClickAsync(new());
+        await page.ClickAsync(".fab");
         Assert.StartsWith("Download Data From Server!", app.LastDialog);
         Assert.Equal("http://localhost/", app.Uri);
-        await page.Find("[aria-label=Settings]").ClickAsync(new());
+        await page.ClickAsync("[aria-label=Settings]");
         Assert.Equal("http://localhost/settings", app.Uri);
 
         await app.LogInAndDownloadAsync();
-        await page.Find(".fab").ClickAsync(new());
+        await page.ClickAsync(".fab");
         Assert.Equal("http://localhost/initial_details", app.Uri);
         Assert.Equal(3, app.Dialogs.Count);
     }

@@ -14,14 +14,15 @@ public class InitialDetailsTests(RoadsApiServer server)
         using var app = new TestApp(server.Url);
         await app.LogInAndDownloadAsync();
         var page = app.Render<InitialDetailsPage>();
+        page.WaitForElement("option[value=P1]");
 
-        await page.Find(".btn-save").ClickAsync(new());
+        await page.ClickAsync(".btn-save");
         Assert.Equal("Validation Error\n\nPlease fill all the required fields", app.LastDialog);
 
-        await page.FindAll("select")[0].ChangeAsync(new() { Value = "P1" });
+        await page.ChangeAsync("select", "P1");
         Assert.Equal(["", "R01", "R02", "R03"], page.FindAll("select")[1].QuerySelectorAll("option").Select(o => o.GetAttribute("value")));
-        await page.FindAll("select")[1].ChangeAsync(new() { Value = "R02" });
-        await page.Find(".btn-save").ClickAsync(new());
+        await page.ChangeAsync("select", "R02", 1);
+        await page.ClickAsync(".btn-save");
 
         var route = new Uri(app.Uri).AbsolutePath.Split('/');
         Assert.Equal(("observation_list", "R02"), (route[1], route[4]));
@@ -37,11 +38,11 @@ public class InitialDetailsTests(RoadsApiServer server)
         var page = app.RenderAt<InitialDetailsPage>("/initial_details");
 
         app.Answers.Enqueue("No");
-        await page.Find(".btn-cancel").ClickAsync(new());
+        await page.ClickAsync(".btn-cancel");
         Assert.Equal("http://localhost/initial_details", app.Uri);
         Assert.Equal(["Yes", "No"], app.LastButtons);
 
-        await page.Find(".btn-cancel").ClickAsync(new());
+        await page.ClickAsync(".btn-cancel");
         Assert.Equal("http://localhost/", app.Uri);
     }
 
@@ -53,7 +54,7 @@ public class InitialDetailsTests(RoadsApiServer server)
         var page = app.Render<InitialDetailsPage>();
 
         app.Answers.Enqueue("R02 - Market Link");
-        await page.Find(".gps-container").ClickAsync(new());
+        await page.ClickAsync(".gps-container");
 
         Assert.Equal("Nearby Roads", app.LastDialog);
         Assert.Equal(["R01 - River Road", "R02 - Market Link", "Cancel"], app.LastButtons);
@@ -69,7 +70,7 @@ public class InitialDetailsTests(RoadsApiServer server)
         using var app = new TestApp(serverUp ? server.Url : TestApp.Unreachable, geolocation);
         var page = app.Render<InitialDetailsPage>();
 
-        await page.Find(".gps-container").ClickAsync(new());
+        await page.ClickAsync(".gps-container");
 
         Assert.Equal(alert, app.LastDialog);
         Assert.Equal(["", ""], page.FindAll("select").Select(s => s.GetAttribute("value") ?? ""));

@@ -17,11 +17,11 @@ public class LeafletMapTests
         Assert.All(page.FindAll(".rtm-point"), p => Assert.Contains("width:8px", p.GetAttribute("style")));
 
         for (var i = 0; i < 4; i++)
-            await page.Find(".rtm-zoom-out").ClickAsync(new());
+            await page.ClickAsync(".rtm-zoom-out");
         Assert.Equal("15", page.Find(".rtm-zoom-level").TextContent);
         Assert.All(page.FindAll(".rtm-point"), p => Assert.Contains("width:4px", p.GetAttribute("style")));
 
-        await page.Find(".rtm-zoom-in").ClickAsync(new());
+        await page.ClickAsync(".rtm-zoom-in");
         Assert.All(page.FindAll(".rtm-point"), p => Assert.Contains("width:8px", p.GetAttribute("style")));
     }
 }

@@ -12,8 +12,8 @@ public class LoginTests(RoadsApiServer server)
         using var app = new TestApp(server.Url);
         var page = app.Render<Login>();
 
-        await page.Find("input:not([type=password])").ChangeAsync(new() { Value = TestApp.Email });
-        await page.Find("input[type=password]").ChangeAsync(new() { Value = TestApp.Password });
+        await page.ChangeAsync("input:not([type=password])", TestApp.Email);
+        await page.ChangeAsync("input[type=password]", TestApp.Password);
         await page.Find("form").SubmitAsync();
 
         Assert.Equal("http://localhost/", app.Uri);
@@ -30,7 +30,7 @@ public class LoginTests(RoadsApiServer server)
         await page.Find("form").SubmitAsync();
         Assert.Equal(["Email is required.", "Password is required."], page.FindAll(".validation-message").Select(m => m.TextContent));
 
-        await page.Find("input:not([type=password])").ChangeAsync(new() { Value = "engineer.example.com" });
+        await page.ChangeAsync("input:not([type=password])", "engineer.example.com");
         await page.Find("form").SubmitAsync();
         Assert.Contains("Invalid email format.", page.FindAll(".validation-message").Select(m => m.TextContent));
         Assert.Empty(app.Dialogs);
@@ -45,8 +45,8 @@ public class LoginTests(RoadsApiServer server)
         using var app = new TestApp(serverUp ? server.Url : TestApp.Unreachable);
         var page = app.Render<Login>();
 
-        await page.Find("input:not([type=password])").ChangeAsync(new() { Value = TestApp.Email });
-        await page.Find("input[type=password]").ChangeAsync(new() { Value = "wrong-password" });
+        await page.ChangeAsync("input:not([type=password])", TestApp.Email);
+        await page.ChangeAsync("input[type=password]", "wrong-password");
         await page.Find("form").SubmitAsync();
 
         Assert.Equal(alert, app.LastDialog);

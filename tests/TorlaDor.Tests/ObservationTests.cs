@@ -16,20 +16,21 @@ public class ObservationTests(RoadsApiServer server)
         await app.SeedVisitAsync("R01_visit");
         var page = app.Render<ObservationDetails>(ps => ps
             .Add(p => p.Uuid, "uuid-R01_visit").Add(p => p.DbName, "R01_visit").Add(p => p.selectedProjectCode, "R01").Add(p => p.formId, "R01_visit_1"));
+        page.WaitForElement("option[value=Pavement]");
 
-        await page.Find(".btn-save").ClickAsync(new());
+        await page.ClickAsync(".btn-save");
         Assert.Equal("Validation Error\n\nPlease fill all required fields and capture location.", app.LastDialog);
 
-        await page.FindAll("select")[0].ChangeAsync(new() { Value = "Pavement" });
-        await page.FindAll("select")[1].ChangeAsync(new() { Value = "Base Course" });
-        await page.FindAll("select")[2].ChangeAsync(new() { Value = "Very Good" });
-        await page.Find(".section-header").ClickAsync(new());
-        await page.Find(".image-btn").ClickAsync(new());
+        await page.ChangeAsync("select", "Pavement");
+        await page.ChangeAsync("select", "Base Course", 1);
+        await page.ChangeAsync("select", "Very Good", 2);
+        await page.ClickAsync(".section-header");
+        await page.ClickAsync(".image-btn");
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".image-preview-item img")));
-        await page.Find(".image-preview-item").ClickAsync(new());
-        await page.Find(".modal-content input").ChangeAsync(new() { Value = "Crack at edge" });
-        await page.Find(".close-modal-btn").ClickAsync(new());
-        await page.Find(".btn-save").ClickAsync(new());
+        await page.ClickAsync(".image-preview-item");
+        await page.ChangeAsync(".modal-content input", "Crack at edge");
+        await page.ClickAsync(".close-modal-btn");
+        await page.ClickAsync(".btn-save");
 
         Assert.Equal("Success\n\nData saved successfully", app.LastDialog);
         Assert.Equal("http://localhost/observation_list/uuid-R01_visit/R01_visit/R01/R01_visit_1", app.Uri);
@@ -57,9 +58,9 @@ public class ObservationTests(RoadsApiServer server)
 
         Assert.Equal("Edit Observation Details", page.Find("h2").TextContent);
         page.WaitForAssertion(() => Assert.Equal(["Earthwork", "Excavation", "Good"], page.FindAll("select").Select(s => s.GetAttribute("value"))));
-        await page.FindAll("select")[2].ChangeAsync(new() { Value = "Poor" });
-        await page.Find(".remove-image-btn").ClickAsync(new());
-        await page.Find(".btn-save").ClickAsync(new());
+        await page.ChangeAsync("select", "Poor", 2);
+        await page.ClickAsync(".remove-image-btn");
+        await page.ClickAsync(".btn-save");
 
         Assert.Equal("Success\n\nData updated successfully", app.LastDialog);
         var updated = Assert.Single(await databaseEx.GetAllConstructionObservationsAsync());
@@ -78,12 +79,12 @@ public class ObservationTests(RoadsApiServer server)
         page.WaitForAssertion(() => Assert.Equal(["1. Earthwork - Excavation", "2. Earthwork - Compaction"], page.FindAll(".obs-text").Select(t => t.TextContent)));
 
         app.Answers.Enqueue("✏\uFE0F Edit");
-        await page.FindAll(".list-item")[1].ClickAsync(new());
+        await page.ClickAsync(".list-item", 1);
         Assert.Equal("http://localhost/observation_details/u/R01_visit/R01/form-b/2", app.Uri);
 
         app.Answers.Enqueue("🗑\uFE0F Delete");
         app.Answers.Enqueue("Delete");
-        await page.FindAll(".list-item")[0].ClickAsync(new());
+        await page.ClickAsync(".list-item");
 
         Assert.Equal("Deleted\n\nObservation and linked files deleted successfully.", app.LastDialog);
         Assert.Equal(["1. Earthwork - Compaction"], page.FindAll(".obs-text").Select(t => t.TextContent));

@@ -14,7 +14,7 @@ public class SettingsTests(RoadsApiServer server)
         await app.Get<UserSessionService>().LoginAsync(TestApp.Email, TestApp.Password);
         var page = app.Render<Settings>();
 
-        await page.Find("button").ClickAsync(new());
+        await page.ClickAsync("button");
 
         Assert.Equal("Success\n\nData fetched successfully", app.LastDialog);
         Assert.True(app.Get<UserSessionService>().IsDownloadFromServer());
@@ -31,12 +31,12 @@ public class SettingsTests(RoadsApiServer server)
         using var app = new TestApp(TestApp.Unreachable);
         var page = app.Render<Settings>();
 
-        await page.Find("button").ClickAsync(new());
+        await page.ClickAsync("button");
         Assert.Equal("Login Required\n\nPlease login first to sync data from server", app.LastDialog);
 
         // The session of a user who logged in earlier, now without a server.
         Preferences.Set("user_email", TestApp.Email);
-        await page.Find("button").ClickAsync(new());
+        await page.ClickAsync("button");
         Assert.Equal("Error\n\nFailed to fetch data from server", app.LastDialog);
         Assert.False(app.Get<UserSessionService>().IsDownloadFromServer());
         Assert.Empty(await app.Get<InternalDatabaseService>().GetDistinctProvinceAsync());

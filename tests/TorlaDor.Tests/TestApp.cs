@@ -175,3 +175,16 @@ public sealed class TestApp : BunitContext
         }
     }
 }
+
+/// <summary>
+/// Finds an element and fires its event in one step on the renderer, so that a render that a page's
+/// background load causes in between cannot leave the event handler stale.
+/// </summary>
+public static class PageActions
+{
+    public static Task ClickAsync<T>(this IRenderedComponent<T> page, string selector, int index = 0) where T : IComponent
+        => page.InvokeAsync(() => page.FindAll(selector)[index].ClickAsync(new()));
+
+    public static Task ChangeAsync<T>(this IRenderedComponent<T> page, string selector, string value, int index = 0) where T : IComponent
+        => page.InvokeAsync(() => page.FindAll(selector)[index].ChangeAsync(new() { Value = value }));
+}

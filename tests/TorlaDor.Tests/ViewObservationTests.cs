@@ -20,12 +20,12 @@ public class ViewObservationTests(RoadsApiServer server)
         Assert.Equal(["P1", "R01"], page.FindAll(".detail-val").Select(v => v.TextContent));
         Assert.Contains("Excavation", page.Find(".obs-details").TextContent);
 
-        await page.Find(".btn-edit").ClickAsync(new());
+        await page.ClickAsync(".btn-edit");
         Assert.Equal("http://localhost/initial_details/R01_visit", app.Uri);
 
         var details = app.Render<InitialDetailsPage>(ps => ps.Add(p => p.DbName, "R01_visit"));
         details.WaitForAssertion(() => Assert.Equal(["P1", "R01"], details.FindAll("select[disabled]").Select(s => s.GetAttribute("value"))));
-        await details.Find(".btn-save").ClickAsync(new());
+        await details.ClickAsync(".btn-save");
         Assert.Equal("http://localhost/observation_list/uuid-R01_visit/R01_visit/R01", app.Uri);
         Assert.Equal("form-a", Assert.Single(await databaseEx.GetAllConstructionObservationsAsync()).FormId);
     }
@@ -38,10 +38,11 @@ public class ViewObservationTests(RoadsApiServer server)
         var page = app.RenderAt<ViewObservation>("/view_obs?FilePath=" + Uri.EscapeDataString(path));
 
         app.Answers.Enqueue("Cancel");
-        await page.WaitForElement(".btn-delete").ClickAsync(new());
+        page.WaitForElement(".btn-delete");
+        await page.ClickAsync(".btn-delete");
         Assert.True(File.Exists(path));
 
-        await page.Find(".btn-delete").ClickAsync(new());
+        await page.ClickAsync(".btn-delete");
         Assert.False(File.Exists(path));
         Assert.Equal("http://localhost/", app.Uri);
     }
@@ -54,7 +55,8 @@ public class ViewObservationTests(RoadsApiServer server)
         var sent = File.ReadAllBytes(path);
         var page = app.RenderAt<ViewObservation>("/view_obs?FilePath=" + Uri.EscapeDataString(path));
 
-        await page.WaitForElement(".btn-update").ClickAsync(new());
+        page.WaitForElement(".btn-update");
+        await page.ClickAsync(".btn-update");
 
         Assert.Equal($"Uploaded Successfully!\n\nR01_visit.db3 received, {sent.Length} bytes", app.LastDialog);
         Assert.Equal(sent, File.ReadAllBytes(Path.Combine(server.UploadDir, "R01_visit.db3")));
@@ -74,7 +76,8 @@ public class ViewObservationTests(RoadsApiServer server)
         var path = await app.SeedVisitAsync("R01_visit");
         var page = app.RenderAt<ViewObservation>("/view_obs?FilePath=" + Uri.EscapeDataString(path));
 
-        await page.WaitForElement(".btn-update").ClickAsync(new());
+        page.WaitForElement(".btn-update");
+        await page.ClickAsync(".btn-update");
 
         Assert.StartsWith("Upload Failed\n\nCould not upload the file:", app.LastDialog);
         Assert.True(File.Exists(path));
