@@ -38,10 +38,8 @@ public class ApiDataService
                     return false;
                 }
 
-                // Existing rows are cleared only after a valid response is confirmed; if saving
-                // then fails, the table is left empty and the exception path returns false.
-                await _databaseIn.DeleteAllApiDataAsync();
-
+                // Existing rows are cleared only after a valid response is confirmed and its rows are
+                // built, so a reply without a result list leaves the stored rows as they are.
                 var apiDataList = new List<ApiData>();
                 foreach (var item in jsonResponse.Result)
                 {
@@ -55,6 +53,7 @@ public class ApiDataService
                     });
                 }
 
+                await _databaseIn.DeleteAllApiDataAsync();
                 await _databaseIn.SaveApiDataAsync(apiDataList);
                 return true;
             }

@@ -31,10 +31,11 @@ public class ConstructionTypeService
                 return false;
             }
 
-            await _databaseIn.DeleteAllConstructionTypesAsync();
-            await _databaseIn.SaveConstructionTypesAsync(jsonResponse.Result
+            var types = jsonResponse.Result
                 .Select(item => new ConstructionType { Type = item.Type, ObservationCategory = item.ObservationCategory })
-                .ToList());
+                .ToList();
+            await _databaseIn.DeleteAllConstructionTypesAsync();
+            await _databaseIn.SaveConstructionTypesAsync(types);
             return true;
         }
         catch (Exception ex)

@@ -87,7 +87,7 @@ public class ExportService
         }
     }
 
-    /// <summary>The position of every observation in every export.</summary>
+    /// <summary>The position of every observation in every readable export.</summary>
     public async Task<List<(double latitude, double longitude)>> GetAllObservationCoordinatesAsync()
     {
         var coordinates = new List<(double latitude, double longitude)>();
@@ -98,6 +98,11 @@ public class ExportService
             {
                 foreach (var observation in await source.Table<ConstructionObservation>().ToListAsync())
                     coordinates.Add((observation.Latitude, observation.Longitude));
+            }
+            catch (SQLiteException ex)
+            {
+                // As on the view page, a file that is no export adds nothing.
+                Console.WriteLine("Error reading export: " + ex.Message);
             }
             finally
             {

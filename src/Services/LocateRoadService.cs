@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 
 namespace TorlaDor.Services
@@ -21,8 +22,8 @@ namespace TorlaDor.Services
             {
                 var formData = new FormUrlEncodedContent(new[]
                 {
-                new KeyValuePair<string, string>("lat", lat.ToString()),
-                new KeyValuePair<string, string>("lon", lon.ToString())
+                new KeyValuePair<string, string>("lat", lat.ToString(CultureInfo.InvariantCulture)),
+                new KeyValuePair<string, string>("lon", lon.ToString(CultureInfo.InvariantCulture))
             });
 
                 var response = await _httpClient.PostAsync(API_URL, formData);

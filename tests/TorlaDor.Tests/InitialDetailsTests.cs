@@ -1,3 +1,4 @@
+using System.Globalization;
 using TorlaDor.Components.Pages;
 using TorlaDor.Services;
 
@@ -49,6 +50,8 @@ public class InitialDetailsTests(RoadsApiServer server)
     [Fact]
     public async Task Locate_me_sets_the_nearby_road_that_is_picked()
     {
+        // A device whose culture writes decimals with a comma still sends the server plain numbers.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         using var app = new TestApp(server.Url, geolocation: NearRiverRoad);
         await app.LogInAndDownloadAsync();
         var page = app.Render<InitialDetailsPage>();

@@ -398,13 +398,23 @@ public class ViewObservation : ComponentBase
 
         // Open DB directly without copying
         var db = new SQLiteAsyncConnection(FilePath);
-        // Only the first InitialDetails row is used; an export with none renders as "No data
-        // found." even if it holds observations.
-        initialDetails = await db.Table<InitialDetails>().FirstOrDefaultAsync();
-        observations = await db.Table<ConstructionObservation>().ToListAsync();
-        // Closing releases the handle so the file can later be deleted or renamed by the Delete
-        // and Upload actions.
-        await db.CloseAsync(); // release the file handle
+        try
+        {
+            // Only the first InitialDetails row is used; an export with none, or a file that is no
+            // database or lacks its tables, renders as "No data found." or without observations.
+            initialDetails = await db.Table<InitialDetails>().FirstOrDefaultAsync();
+            observations = await db.Table<ConstructionObservation>().ToListAsync();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine("Error reading export: " + ex.Message);
+        }
+        finally
+        {
+            // Closing releases the handle so the file can later be deleted or renamed by the Delete
+            // and Upload actions, also when a query threw.
+            await db.CloseAsync(); // release the file handle
+        }
 
         isLoading = false;
     }
