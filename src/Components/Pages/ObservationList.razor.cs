@@ -259,10 +259,10 @@ public class ObservationList : ComponentBase
     /// Produces "&lt;DbName&gt;_&lt;UTC Unix milliseconds&gt;", for example "site1_1700000000000";
     /// two calls within the same millisecond for the same name yield the same id.
     /// </summary>
-    private string createFormId(string imie)
+    private string createFormId(string dbName)
     {
         long currentTimeMillis = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        return $"{imie}_{currentTimeMillis}";
+        return $"{dbName}_{currentTimeMillis}";
     }
 
     #endregion
