@@ -105,14 +105,14 @@ public class Settings : ComponentBase
         try
         {
             // Fetch road names
-            bool success1 = await ApiData.FetchAndSaveApiDataAsync();
+            bool roadsSaved = await ApiData.FetchAndSaveApiDataAsync();
             // Fetch construction types
-            bool success2 = await ConstructionTypeApi.FetchAndSaveConstructionTypeAsync();
+            bool constructionTypesSaved = await ConstructionTypeApi.FetchAndSaveConstructionTypeAsync();
 
             // Both fetches run regardless of the first result, and the flag is set only when both
             // succeed; if one fails, whatever the other saved stays in place and the flag is left
             // unchanged.
-            if (success1 && success2)
+            if (roadsSaved && constructionTypesSaved)
             {
                 // Stored as the integer 1 under "download_from_server", so readers of this
                 // preference must read it as an int.
