@@ -346,7 +346,7 @@ namespace TorlaDor.Components.Pages
                 
             // A relative URL resolves against the app's base URI, so this leads to
             // "/initial_details".
-            await NavigateIfReady($"initial_details");
+            await NavigateIfReady("initial_details");
         }
         [Inject] private NavigationManager NavigationManager { get; set; } = default!;
 

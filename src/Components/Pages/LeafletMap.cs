@@ -58,7 +58,7 @@ public class LeafletMap : ComponentBase
         builder.CloseComponent();
     }
 
-    async Task HandleMapLoaded(LeafletForBlazor.RealTimeMap.MapEventArgs args)
+    async Task HandleMapLoaded(RealTimeMap.MapEventArgs args)
     {
         myMap.Parameters.zoomLevel = 19;
         // The style rules match on type "My Observations", so each point added below must carry
