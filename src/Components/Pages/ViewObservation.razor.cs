@@ -484,7 +484,7 @@ public class ViewObservation : ComponentBase
             return;
         }
 
-        // ✅ Rename U_ to existing file after confirming server message is OK
+        // The server accepted the file, so it is renamed with the U_ prefix.
         var folder = Path.GetDirectoryName(FilePath)!;
         var original = Path.GetFileName(FilePath);
         // The "U_" prefix marks the file as uploaded; a file already carrying it keeps its name,
