@@ -132,16 +132,9 @@ public sealed class TestApp : BunitContext
     {
         for (var tries = 0; ; tries++)
         {
-            try
-            {
-                var positions = await Get<ExportService>().GetAllObservationCoordinatesAsync();
-                if (positions.Count == count || tries == 100)
-                    return positions;
-            }
-            catch (SQLite.SQLiteException) when (tries < 100)
-            {
-                // The export is still being written.
-            }
+            var positions = await Get<ExportService>().GetAllObservationCoordinatesAsync();
+            if (positions.Count == count || tries == 100)
+                return positions;
             await Task.Delay(50);
         }
     }
